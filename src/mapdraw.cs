@@ -71,9 +71,8 @@ public class mapdraw : MonoBehaviour
                     cont += 2;
                 }
             }
-            // Skips the line ending after each chunk line.
-            swb.Read();
-            swb.Read();
+            // Skips the line ending written after each chunk line, LF or CR LF.
+            swb.ReadLine();
         }
 		err = 0;
         for (int i = 0; i < blocksize; i++)

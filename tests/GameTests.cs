@@ -1,0 +1,140 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Builds the start's scene in a new folder with seeded Random and runs its first frame.
+/// </summary>
+public abstract class Play : IDisposable
+{
+    protected readonly string folder = Directory.CreateTempSubdirectory("mining").FullName;
+    protected readonly Scene scene;
+    private readonly StringWriter printed = new StringWriter();
+    private readonly TextWriter console = Console.Out;
+
+    protected Play()
+    {
+        UnityEngine.Random.InitState(5);
+        Console.SetOut(printed);
+        scene = Scene.Build(folder);
+        Frames(1);
+    }
+
+    protected void Frames(int count, params string[] held)
+    {
+        Input.held.Clear();
+        Input.held.UnionWith(held);
+        for (int i = 0; i < count; i++)
+            Engine.Frame(Scene.FrameTime);
+    }
+
+    protected void Aim(float x, float y)
+    {
+        Input.mousePosition = new UnityEngine.Vector3(x, y, 0);
+    }
+
+    protected landtype Tile(int x, int y)
+    {
+        return scene.map.getat(x, y).GetComponent(typeof(landtype)) as landtype;
+    }
+
+    protected void Teleport(float x, float y)
+    {
+        scene.player.transform.position = new UnityEngine.Vector3(x, y, 0);
+        Frames(2);
+    }
+
+    /// <summary>
+    /// How often a sound was printed since the last call.
+    /// </summary>
+    protected int Sounds(string name)
+    {
+        string text = printed.ToString();
+        printed.GetStringBuilder().Clear();
+        return text.Split('\n').Count(line => line.Trim() == "sound: " + name);
+    }
+
+    /// <summary>
+    /// Digs the 0xA1 ore (armor 1, worth 8000) laid under the player.
+    /// </summary>
+    protected void Earn()
+    {
+        Tile(0, 0).setdata('\xA1');
+        Aim(0, -1);
+        Frames(3, "mouse0");
+        scene.player.transform.position = new UnityEngine.Vector3(0, 0.95f, 0);
+        Tile(0, 0).setdata('\x11');
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        Directory.Delete(folder, true);
+    }
+}
+
+public class WorldTests : Play
+{
+    [Fact]
+    public void NewWorldWritesFourChunksAndPlacesTheWindow()
+    {
+        string[] index = File.ReadAllLines(Path.Combine(folder, "map.map"));
+        Assert.Equal(new[] { "X-1Y-1P0", "X0Y-1P1", "X-1Y-2P2", "X0Y-2P3" }, index.Take(4));
+        Assert.Equal(16, index.Length);
+        Assert.All(File.ReadAllLines(Path.Combine(folder, "blocks.map")), line => Assert.Equal(256, line.Length));
+        for (int x = -32; x < 32; x++)
+        {
+            for (int y = -31; y <= 32; y++)
+                Assert.NotNull(scene.map.getat(x, y));
+            Assert.Equal('\x11', Tile(x, 0).Data);
+            Assert.Equal(x == -1 ? '\xF0' : '\0', Tile(x, 1).Data);
+        }
+        Assert.Contains(Enumerable.Range(-31, 31).SelectMany(y => Enumerable.Range(-32, 64).Select(x => Tile(x, y).Data)), data => (data & 0xF0) > 0x10);
+    }
+
+    [Fact]
+    public void ChunksAreReadAsWrittenAndKeepChangesAcrossStreaming()
+    {
+        string[] blocks = File.ReadAllLines(Path.Combine(folder, "blocks.map"));
+        foreach (string entry in File.ReadAllLines(Path.Combine(folder, "map.map")))
+        {
+            int[] xyp = entry.Split('X', 'Y', 'P').Skip(1).Select(int.Parse).ToArray();
+            for (int i = 0; i < 256 && xyp[1] < 0; i++)
+                Assert.Equal(blocks[xyp[2]][i], Tile(xyp[0] * 16 + i % 16, (xyp[1] + 1) * 16 - i / 16).Data);
+        }
+        Tile(-5, -3).setdata('\x21');
+        Teleport(16, 0.95f);
+        Teleport(32, 0.95f);
+        Assert.Null(scene.map.getat(-5, -3));
+        Assert.NotNull(scene.map.getat(63, -3));
+        Teleport(16, 0.95f);
+        Teleport(0, 0.95f);
+        Assert.Equal('\x21', Tile(-5, -3).Data);
+        Assert.Null(scene.map.getat(63, -3));
+    }
+
+    [Fact]
+    public void TileShowsSheetSpriteColliderAndAngleOfItsData()
+    {
+        landtype tile = Tile(2, -2);
+        tile.setdata('\x3F');
+        GameObject diag = tile.transform.Find("diag").gameObject;
+        Assert.True(diag.activeSelf);
+        Assert.False(tile.transform.Find("full").gameObject.activeSelf);
+        Assert.Same(Resources.LoadAll<Sprite>("diag")[2], (diag.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite);
+        Assert.True((diag.GetComponent(typeof(Collider2D)) as Collider2D).enabled);
+        Assert.Equal(270, diag.transform.eulerAngles.z);
+        tile.setdata('\x40');
+        GameObject full = tile.transform.Find("full").gameObject;
+        Assert.True(full.activeSelf);
+        Assert.Same(Resources.LoadAll<Sprite>("full")[3], (full.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite);
+        Assert.False((full.GetComponent(typeof(Collider2D)) as Collider2D).enabled);
+        Tile(-1, 1).setdata('\0');
+        Assert.Equal('\xF0', Tile(-1, 1).Data);
+    }
+}
