@@ -73,18 +73,18 @@ public class landtype : MonoBehaviour
 
         // Pipes (0xD0) skip this and are rotated from their neighbours in the 0xD0 branch instead.
         if(((Data & '\xC') == 0) && ((Data & '\xF0') != (char)'\xD0')){
-            // Rotate adds to the current angle, so calling setdata again on the same tile turns it
-            // further.
-            diag.transform.Rotate(new Vector3(0, 0, 0));
+            // The angle is set, not added, so calling setdata again on the same tile gives the angle
+            // its rotation bits hold.
+            diag.transform.eulerAngles = new Vector3(0, 0, 0);
         }
         else if(((Data & '\xC') == '\x4') && ((Data & '\xF0') != '\xD0')){
-            diag.transform.Rotate(new Vector3(0, 0, 90));
+            diag.transform.eulerAngles = new Vector3(0, 0, 90);
         }
         else if(((Data & '\xC') == '\x8') && ((Data & '\xF0') != '\xD0')){
-            diag.transform.Rotate(new Vector3(0, 0, 180));
+            diag.transform.eulerAngles = new Vector3(0, 0, 180);
         }
         else if(((Data & '\xC') == '\xC') && ((Data & '\xF0') != '\xD0')){
-            diag.transform.Rotate(new Vector3(0, 0, 270));
+            diag.transform.eulerAngles = new Vector3(0, 0, 270);
         }
         if((Data&'\xF0') == '\x10')
         {

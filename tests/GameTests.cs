@@ -138,3 +138,26 @@ public class WorldTests : Play
         Assert.Equal('\xF0', Tile(-1, 1).Data);
     }
 }
+
+public class ToolTests : Play
+{
+    [Fact]
+    public void TurningStepsTheBitsAndSetsTheDiagAngle()
+    {
+        landtype tile = Tile(0, 0);
+        Transform diag = tile.transform.Find("diag");
+        Aim(0, -1);
+        Frames(40, "mouse1");
+        Assert.True(tile.transform.Find("pbarr").gameObject.activeSelf);
+        Assert.InRange(Scene.Fill(tile.transform.Find("pbarr").GetComponent(typeof(progress)) as progress), 0.45f, 0.55f);
+        int ticks = 41;
+        foreach (char bits in "\x2\x6\xA\xE\x0\x2")
+        {
+            Frames(ticks, "mouse1");
+            ticks = 81;
+            Assert.Equal(0x10 | 1 | bits, tile.Data);
+            if (bits != 0)
+                Assert.Equal(90 * (bits >> 2), diag.eulerAngles.z);
+        }
+    }
+}
