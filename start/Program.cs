@@ -52,7 +52,7 @@ public class Scene
         plmove walker = scene.player.AddComponent<plmove>();
         Rigidbody2D body = scene.player.AddComponent<Rigidbody2D>();
         body.mass = 0.5f;
-        body.drag = 2;
+        body.drag = 1;
         scene.player.AddComponent<CapsuleCollider2D>().size = new Vector2(0.6f, 0.9f);
         scene.player.AddComponent<AudioSource>();
         mouse hands = scene.player.AddComponent<mouse>();

@@ -66,6 +66,7 @@ public abstract class Play : IDisposable
     {
         Tile(0, 0).setdata('\xA1');
         Aim(0, -1);
+        Frames(1, "1");
         Frames(3, "mouse0");
         scene.player.transform.position = new UnityEngine.Vector3(0, 0.95f, 0);
         Tile(0, 0).setdata('\x11');
@@ -142,6 +143,81 @@ public class WorldTests : Play
 public class ToolTests : Play
 {
     [Fact]
+    public void DiggingPaysTheWorthOfTheBrokenTileAndShowsTheDamage()
+    {
+        landtype tile = Tile(0, 0);
+        tile.setdata('\x21');
+        Aim(0, -1);
+        Frames(30, "mouse0");
+        Assert.InRange(Scene.Fill(tile.transform.Find("pbar").GetComponent(typeof(progress)) as progress), 0.49f, 0.51f);
+        Frames(32, "mouse0");
+        Assert.Equal('\0', tile.Data);
+        Assert.Equal("10", scene.moneytext.text);
+        Assert.Equal(1, Sounds("getmoney"));
+    }
+
+    [Fact]
+    public void AirPaysNothingAndAnUntouchedTileHealsAfterThreeSeconds()
+    {
+        Aim(0, 1);
+        Frames(100, "mouse0");
+        Assert.Equal('\0', Tile(0, 2).Data);
+        Assert.Equal("0", scene.moneytext.text);
+        Aim(0, -1);
+        Frames(40, "mouse0");
+        Frames(95);
+        Assert.False(Tile(0, 0).transform.Find("pbar").gameObject.activeSelf);
+        Frames(45, "mouse0");
+        Assert.Equal('\x11', Tile(0, 0).Data);
+        Assert.Equal(0, Sounds("break"));
+    }
+
+    [Fact]
+    public void BuildingPaysForAPipeAndACompressorThatThePipePowers()
+    {
+        Earn();
+        Frames(1, "2");
+        Aim(-1, 1);
+        Frames(2, "mouse0");
+        Assert.Equal("7950", scene.moneytext.text);
+        Assert.Equal(1, Sounds("placetile"));
+        Frames(1, "3");
+        Aim(0, 1);
+        Frames(3, "mouse0");
+        Assert.Equal("7450", scene.moneytext.text);
+        Assert.Equal('\xDC', Tile(-1, 2).Data);
+        Assert.Equal('\xEC', Tile(0, 2).Data);
+        Transform full = Tile(-1, 2).transform.Find("full");
+        Assert.Same(Resources.LoadAll<Sprite>("full")[14], (full.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite);
+        Assert.Equal(270, full.eulerAngles.z);
+    }
+
+    [Fact]
+    public void BuildingNeedsMoneyAndAnEmptyTileAndPowerNeedsConnectedPipes()
+    {
+        Frames(1, "2");
+        Aim(0, 1);
+        Frames(5, "mouse0");
+        Assert.Equal('\0', Tile(0, 2).Data);
+        Earn();
+        Aim(0, -1);
+        Frames(5, "mouse0");
+        Assert.Equal('\x11', Tile(0, 0).Data);
+        Assert.Equal("8000", scene.moneytext.text);
+        Frames(1, "3");
+        Aim(1, 1);
+        Frames(1, "mouse0");
+        Frames(1, "2");
+        Aim(0, 1);
+        Frames(5, "mouse0");
+        Assert.Equal('\xE0', Tile(1, 2).Data);
+        Assert.Equal('\xD0', Tile(0, 2).Data);
+        Aim(-1, 1);
+        Frames(5, "mouse0");
+        Assert.Equal('\xEC', Tile(1, 2).Data);
+    }
+
+    [Fact]
     public void TurningStepsTheBitsAndSetsTheDiagAngle()
     {
         landtype tile = Tile(0, 0);
@@ -159,5 +235,117 @@ public class ToolTests : Play
             if (bits != 0)
                 Assert.Equal(90 * (bits >> 2), diag.eulerAngles.z);
         }
+    }
+}
+
+public class PlayerTests : Play
+{
+    [Fact]
+    public void OxygenDrainsAwayFromAirWarnsAtEachMarkAndEndsTheGame()
+    {
+        Teleport(10, 0.95f);
+        Frames(100);
+        Assert.InRange(Scene.Fill(scene.ox), 0.78f, 0.81f);
+        Frames(420);
+        Assert.Equal(3, Sounds("lowoxy"));
+        Assert.Equal("GameOver", SceneManager.loadedScene);
+        Assert.Equal(1, Scene.Fill(scene.bat));
+    }
+
+    [Fact]
+    public void APoweredCompressorRefillsOxygenAndEachWarningSoundsOncePerFall()
+    {
+        Teleport(10, 0.95f);
+        Frames(300);
+        Assert.Equal(1, Sounds("lowoxy"));
+        Tile(11, 2).setdata('\xEC');
+        Frames(80);
+        Assert.Equal(1, Scene.Fill(scene.ox));
+        Tile(11, 2).setdata('\0');
+        Frames(300);
+        Assert.Equal(1, Sounds("lowoxy"));
+    }
+
+    [Fact]
+    public void TheDrillOpensWithinThreeDigsUnderItAndLetsTheRiderOut()
+    {
+        Rigidbody2D body = scene.player.GetComponent(typeof(Rigidbody2D)) as Rigidbody2D;
+        Frames(1, "e");
+        Assert.False(body.isKinematic);
+        Teleport(2, 0.95f);
+        Frames(1, "e");
+        Assert.True(body.isKinematic);
+        Assert.False((scene.player.GetComponent(typeof(Collider2D)) as Collider2D).enabled);
+        Assert.False(scene.action.gameObject.activeSelf);
+        Frames(20, "mouse0");
+        Assert.Equal('\0', Tile(3, 0).Data);
+        Assert.Equal('\0', Tile(4, 0).Data);
+        Assert.InRange(Scene.Fill(scene.bat), 0.95f, 0.97f);
+        Frames(30);
+        UnityEngine.Vector3 drill = scene.drill.transform.position;
+        Assert.True(drill.y < 2);
+        Assert.Equal(drill.x, scene.player.transform.position.x);
+        Frames(1, "e");
+        Assert.False(body.isKinematic);
+        Assert.Equal(drill.x - 1.8f, scene.player.transform.position.x, 0.01f);
+    }
+
+    [Fact]
+    public void ToolKeysLightTheirIcon()
+    {
+        foreach (int key in new[] { 2, 3, 1 })
+        {
+            Frames(1, key.ToString());
+            Assert.Equal(new[] { 1 == key, 2 == key, 3 == key }, scene.tools.Select(tool => tool.color.a == 1));
+        }
+    }
+
+    [Fact]
+    public void TheMarkerSitsOnTheNeighbourTheMousePointsAt()
+    {
+        for (int dx = -1; dx <= 1; dx++)
+        {
+            for (int dy = -1; dy <= 1; dy++)
+            {
+                if (dx == 0 && dy == 0)
+                    continue;
+                Aim(dx * 3, dy * 3);
+                Frames(1);
+                Assert.Equal(dx, scene.action.position.x);
+                Assert.Equal(1 + dy, scene.action.position.y, 0.001f);
+            }
+        }
+    }
+
+    [Fact]
+    public void WLiftsAndAAndDPushSideways()
+    {
+        plmove walker = scene.player.GetComponent(typeof(plmove)) as plmove;
+        Frames(20, "w", "d");
+        Frames(1);
+        UnityEngine.Vector3 at = scene.player.transform.position;
+        Assert.True(at.y > 1.5f && at.x > 0.5f);
+        Assert.Equal((int)Math.Round(at.y), walker.y);
+        Frames(40, "a");
+        Assert.True(scene.player.transform.position.x < at.x - 1);
+    }
+
+    [Fact]
+    public void TheDrillFreezesWholeFarFromThePlayer()
+    {
+        Rigidbody2D body = scene.drill.GetComponent(typeof(Rigidbody2D)) as Rigidbody2D;
+        Assert.Equal(RigidbodyConstraints2D.FreezeRotation, body.constraints);
+        Teleport(-30, 0.95f);
+        Assert.Equal(RigidbodyConstraints2D.FreezeAll, body.constraints);
+    }
+
+    [Fact]
+    public void TheBarScalesAndShiftsWithItsValueAndHides()
+    {
+        scene.ox.show(0.4f);
+        Assert.Equal(0.4f, Scene.Fill(scene.ox));
+        Assert.Equal(-0.171f, scene.ox.transform.Find("progress").localPosition.x, 0.0001f);
+        scene.ox.stop();
+        Assert.False(scene.ox.gameObject.activeSelf);
     }
 }
