@@ -164,10 +164,11 @@ public static class Program
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             int frames = 1;
-            if (words.Length > 0 && int.TryParse(words[0], out frames))
+            if (words.Length > 0 && int.TryParse(words[0], out int count))
+            {
+                frames = count;
                 words = words.Skip(1).ToArray();
-            else
-                frames = 1;
+            }
             Input.held.Clear();
             foreach (string word in words)
             {

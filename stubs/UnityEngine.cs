@@ -255,6 +255,7 @@ namespace UnityEngine
             GameObject.roots.Clear();
             Input.held.Clear();
             Input.EndFrame();
+            Input.mousePosition = new Vector3(0, 0, 0);
             SceneManagement.SceneManager.loadedScene = null;
         }
 
