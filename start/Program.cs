@@ -34,18 +34,18 @@ public class Scene
         var mapobject = new GameObject("map");
         scene.map = mapobject.AddComponent<mapdraw>();
         generator gen = mapobject.AddComponent<generator>();
-        GameObject ground = Child(mapobject, "ground", 0, 0);
+        GameObject ground = Child(mapobject, "ground");
         ground.SetActive(false);
         ground.AddComponent<landtype>().map = scene.map;
         ground.AddComponent<AudioSource>().clip = new AudioClip { name = "break" };
         foreach (string look in new[] { "full", "diag" })
         {
-            GameObject part = Child(ground, look, 0, 0);
+            GameObject part = Child(ground, look);
             part.AddComponent<SpriteRenderer>();
             part.AddComponent<Collider2D>();
         }
-        Bar(ground, "pbar", 0.4f);
-        Bar(ground, "pbarr", 0.3f);
+        Bar(ground, "pbar");
+        Bar(ground, "pbarr");
 
         scene.player = new GameObject("player");
         scene.player.transform.position = new Vector3(0, 0.95f, 0);
@@ -56,8 +56,8 @@ public class Scene
         scene.player.AddComponent<CapsuleCollider2D>().size = new Vector2(0.6f, 0.9f);
         scene.player.AddComponent<AudioSource>();
         mouse hands = scene.player.AddComponent<mouse>();
-        scene.action = Child(scene.player, "action", 0, 0).transform;
-        Camera.main = Child(scene.player, "camera", 0, 0).AddComponent<Camera>();
+        scene.action = Child(scene.player, "action").transform;
+        Camera.main = Child(scene.player, "camera").AddComponent<Camera>();
 
         scene.drill = new GameObject("drill");
         scene.drill.transform.position = new Vector3(3.5f, 2.5f, 0);
@@ -68,10 +68,10 @@ public class Scene
         scene.drill.AddComponent<freezer>().player = scene.player.transform;
 
         var canvas = new GameObject("canvas");
-        scene.moneytext = Child(canvas, "money", 0, 0).AddComponent<TextMeshProUGUI>();
-        scene.ox = Bar(canvas, "ox", 0);
-        scene.bat = Bar(canvas, "bat", 0);
-        scene.tools = new[] { "digtool", "pipetool", "comptool" }.Select(name => Child(canvas, name, 0, 0).AddComponent<Image>()).ToArray();
+        scene.moneytext = Child(canvas, "money").AddComponent<TextMeshProUGUI>();
+        scene.ox = Bar(canvas, "ox");
+        scene.bat = Bar(canvas, "bat");
+        scene.tools = new[] { "digtool", "pipetool", "comptool" }.Select(name => Child(canvas, name).AddComponent<Image>()).ToArray();
 
         scene.map.player = walker;
         scene.map.gen = gen;
@@ -91,18 +91,17 @@ public class Scene
         return scene;
     }
 
-    private static GameObject Child(GameObject parent, string name, float x, float y)
+    private static GameObject Child(GameObject parent, string name)
     {
         var child = new GameObject(name);
         child.transform.SetParent(parent.transform);
-        child.transform.localPosition = new Vector3(x, y, 0);
         return child;
     }
 
-    private static progress Bar(GameObject parent, string name, float y)
+    private static progress Bar(GameObject parent, string name)
     {
-        GameObject bar = Child(parent, name, 0, y);
-        Child(bar, "progress", 0, 0);
+        GameObject bar = Child(parent, name);
+        Child(bar, "progress");
         return bar.AddComponent<progress>();
     }
 
