@@ -89,17 +89,18 @@ namespace UnityEngine
         internal static List<Component> Active()
         {
             var found = new List<Component>();
-            var open = new Stack<GameObject>(roots.AsEnumerable().Reverse());
-            while (open.Count > 0)
-            {
-                GameObject next = open.Pop();
-                if (!next.activeSelf || next.destroyed)
-                    continue;
-                found.AddRange(next.components);
-                for (int i = next.transform.children.Count - 1; i >= 0; i--)
-                    open.Push(next.transform.children[i].gameObject);
-            }
+            foreach (GameObject root in roots)
+                root.Collect(found);
             return found;
+        }
+
+        private void Collect(List<Component> found)
+        {
+            if (!activeSelf)
+                return;
+            found.AddRange(components);
+            foreach (Transform child in transform.children)
+                child.gameObject.Collect(found);
         }
 
         internal GameObject Copy(Transform parent, Dictionary<object, object> copies)
@@ -202,19 +203,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Keeps the local position; a null parent makes the object a root of the scene.
+        /// Moves a new object of the scene under a parent, keeping its local position.
         /// </summary>
         public void SetParent(Transform newParent)
         {
-            if (parent == null)
-                GameObject.roots.Remove(gameObject);
-            else
-                parent.children.Remove(this);
+            GameObject.roots.Remove(gameObject);
             parent = newParent;
-            if (parent == null)
-                GameObject.roots.Add(gameObject);
-            else
-                parent.children.Add(this);
+            parent.children.Add(this);
         }
     }
 
