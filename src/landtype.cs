@@ -164,7 +164,7 @@ public class landtype : MonoBehaviour
             // are pipes or connectors.
             int[] calculation = countp(stRound(transform.position.x), stRound(transform.position.y));
             sprite.sprite = spritearray[calculation[0]];
-            full.transform.Rotate(new Vector3(0, 0, 90*calculation[1]));
+            full.transform.eulerAngles = new Vector3(0, 0, 90*calculation[1]);
             armor = 1.0f;
         }
         else if((Data&'\xF0') == '\xF0')
@@ -226,7 +226,7 @@ public class landtype : MonoBehaviour
     }
     /// <summary>
     /// Neighbours are read through map.getat, which returns null when the position lies outside the
-    /// loaded chunks.
+    /// loaded chunks; such a neighbour counts as neither pipe nor connector.
     /// </summary>
     private int[] countp(int x, int y){
         int[] calc = new int[2];
@@ -235,8 +235,8 @@ public class landtype : MonoBehaviour
         bool l = false;
         bool r = false;
         bool any = false;
-        landtype temp = map.getat(x - 1, y).GetComponent(typeof(landtype)) as landtype;
-        if((temp.getdata()&'\xF0') == '\xD0' || (temp.getdata() & '\xE0') == '\xE0'){
+        landtype temp = map.getat(x - 1, y)?.GetComponent(typeof(landtype)) as landtype;
+        if(temp != null && ((temp.getdata()&'\xF0') == '\xD0' || (temp.getdata() & '\xE0') == '\xE0')){
             l = true;
             // A neighbour counts as powered when it is 0xF0, or is a pipe or connector with both
             // rotation bits set.
@@ -244,22 +244,22 @@ public class landtype : MonoBehaviour
                 any = true;
             }
         }
-        temp = map.getat(x + 1, y).GetComponent(typeof(landtype)) as landtype;
-        if((temp.getdata()&'\xF0') == '\xD0' || (temp.getdata() & '\xE0') == '\xE0'){
+        temp = map.getat(x + 1, y)?.GetComponent(typeof(landtype)) as landtype;
+        if(temp != null && ((temp.getdata()&'\xF0') == '\xD0' || (temp.getdata() & '\xE0') == '\xE0')){
             r = true;
             if((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC'){
                 any = true;
             }
         }
-        temp = map.getat(x, y - 1).GetComponent(typeof(landtype)) as landtype;
-        if((temp.getdata()&'\xF0') == '\xD0' || (temp.getdata() & '\xE0') == '\xE0'){
+        temp = map.getat(x, y - 1)?.GetComponent(typeof(landtype)) as landtype;
+        if(temp != null && ((temp.getdata()&'\xF0') == '\xD0' || (temp.getdata() & '\xE0') == '\xE0')){
             u = true;
             if((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC'){
                 any = true;
             }
         }
-        temp = map.getat(x, y + 1).GetComponent(typeof(landtype)) as landtype;
-        if((temp.getdata()&'\xF0') == '\xD0' || (temp.getdata() & '\xE0') == '\xE0'){
+        temp = map.getat(x, y + 1)?.GetComponent(typeof(landtype)) as landtype;
+        if(temp != null && ((temp.getdata()&'\xF0') == '\xD0' || (temp.getdata() & '\xE0') == '\xE0')){
             d = true;
             if((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC'){
                 any = true;
@@ -340,20 +340,20 @@ public class landtype : MonoBehaviour
     }
     private void chpow(int x, int y){
         bool any = false;
-        landtype temp = map.getat(x - 1, y).GetComponent(typeof(landtype)) as landtype;
-        if((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC'){
+        landtype temp = map.getat(x - 1, y)?.GetComponent(typeof(landtype)) as landtype;
+        if(temp != null && ((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC')){
             any = true;
         }
-        temp = map.getat(x + 1, y).GetComponent(typeof(landtype)) as landtype;
-        if((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC'){
+        temp = map.getat(x + 1, y)?.GetComponent(typeof(landtype)) as landtype;
+        if(temp != null && ((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC')){
             any = true;
         }
-        temp = map.getat(x, y - 1).GetComponent(typeof(landtype)) as landtype;
-        if((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC'){
+        temp = map.getat(x, y - 1)?.GetComponent(typeof(landtype)) as landtype;
+        if(temp != null && ((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC')){
             any = true;
         }
-        temp = map.getat(x, y + 1).GetComponent(typeof(landtype)) as landtype;
-        if((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC'){
+        temp = map.getat(x, y + 1)?.GetComponent(typeof(landtype)) as landtype;
+        if(temp != null && ((temp.getdata()&'\xFC') == '\xEC' || (temp.getdata()&'\xF0') == '\xF0' || (temp.getdata() & '\xFC') == '\xDC')){
             any = true;
         }
         if(any){

@@ -190,6 +190,10 @@ public class ToolTests : Play
         Transform full = Tile(-1, 2).transform.Find("full");
         Assert.Same(Resources.LoadAll<Sprite>("full")[14], (full.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite);
         Assert.Equal(270, full.eulerAngles.z);
+        Teleport(-16, 0.95f);
+        Teleport(-32, 0.95f);
+        Assert.Null(scene.map.getat(0, 2));
+        Assert.Same(Resources.LoadAll<Sprite>("full")[16], (full.GetComponent(typeof(SpriteRenderer)) as SpriteRenderer).sprite);
     }
 
     [Fact]
