@@ -40,9 +40,9 @@ public class mapdraw : MonoBehaviour
 		{
 			for (int j = -bldist; j < bldist; j++)
 			{
-                positions[count, 0] = j;
-                positions[count, 1] = i;
-				drawblock(j, i, count);
+                positions[count, 0] = cx + j;
+                positions[count, 1] = cy + i;
+				drawblock(cx + j, cy + i, count);
 
 				count++;
 			}

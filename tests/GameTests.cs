@@ -99,6 +99,18 @@ public class WorldTests : Play
     }
 
     [Fact]
+    public void TheWindowOpensAroundAPlayerWhoStartsFarFromTheOrigin()
+    {
+        Scene far = Scene.Build(folder);
+        far.player.transform.position = new UnityEngine.Vector3(100, 0.95f, 0);
+        (far.player.GetComponent(typeof(plmove)) as plmove).x = 100;
+        Frames(1);
+        Assert.NotNull(far.map.getat(64, -31));
+        Assert.NotNull(far.map.getat(127, 32));
+        Assert.Null(far.map.getat(63, 0));
+    }
+
+    [Fact]
     public void ChunksAreReadAsWrittenAndKeepChangesAcrossStreaming()
     {
         string[] blocks = File.ReadAllLines(Path.Combine(folder, "blocks.map"));
