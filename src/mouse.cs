@@ -200,7 +200,7 @@ public class mouse : MonoBehaviour
                 if(batt<0)
                     batt = 0;
             }
-            
+            cd = 0;
         }
 
         if(Input.GetKeyDown("1"))

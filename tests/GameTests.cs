@@ -297,6 +297,10 @@ public class PlayerTests : Play
         Assert.Equal('\0', Tile(3, 0).Data);
         Assert.Equal('\0', Tile(4, 0).Data);
         Assert.InRange(Scene.Fill(scene.bat), 0.95f, 0.97f);
+        float full = Scene.Fill(scene.bat);
+        for (int i = 0; i < 30; i++)
+            Engine.Frame(0.01f);
+        Assert.Equal(full - 0.02f, Scene.Fill(scene.bat), 0.001f);
         Frames(30);
         UnityEngine.Vector3 drill = scene.drill.transform.position;
         Assert.True(drill.y < 2);
