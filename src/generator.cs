@@ -78,10 +78,10 @@ public class generator : MonoBehaviour
         if (depth > 0)
         {
             if(UnityEngine.Random.Range(0f, 1f) > 0.025f){
-                returner = (char)('\x11');
+                returner = '\x11';
                 // At depth 150, cal = 1.5, bot = 1, top = 2, tar = 0.5, so dif is 0.15, the
                 // highest ore chance; at depth 100 dif falls to 0.05.
-                float cal = (float)depth / (float)divide;
+                float cal = (float)depth / divide;
                 int bot = (int)cal;
                 int top = (int)cal + 1;
                 float tar = cal - bot;
@@ -98,44 +98,44 @@ public class generator : MonoBehaviour
                         returner = inttobin(bot);
                     }
                     // Ore types from inttobin carry no solid bit, so it is set here.
-                    returner |=  (char)('\x1');
+                    returner |= '\x1';
                 }
                 float tempval = UnityEngine.Random.Range(0f, 1f);
                 if(tempval < 0.25f)
                 {
-                    returner |=  (char)('\x0');
+                    returner |= '\x0';
                 }
                 else if(tempval >= 0.25f && tempval < 0.5f)
                 {
-                    returner |=  (char)('\x4');
+                    returner |= '\x4';
                 }
                 else if(tempval >= 0.5f && tempval < 0.75f)
                 {
-                    returner |=  (char)('\x8');
+                    returner |= '\x8';
                 }
                 else if(tempval >= 0.75f)
                 {
-                    returner |=  (char)('\xC');
+                    returner |= '\xC';
                 }
                 if(UnityEngine.Random.Range(0f, 1f) < 0.2f)
                 {
-                    returner |= (char)('\x2');
+                    returner |= '\x2';
                 }
             }
             else
             {
-                returner |=  (char)('\x0');
+                returner |= '\x0';
 
             }
         }
         // Depth 0 is always plain solid ground, with no ore, rotation or diagonal.
         if(depth == 0)
         {
-            returner = (char)('\x11');
+            returner = '\x11';
         }
         if(depth < 0)
         {
-            returner = (char)('\0');
+            returner = '\0';
         }
         return (returner);
     }
@@ -146,47 +146,47 @@ public class generator : MonoBehaviour
     {
         if(input == 0)
         {
-            return (char)('\x20');
+            return '\x20';
         }
         else if(input == 1)
         {
-            return (char)('\x30');
+            return '\x30';
         }
         else if(input == 2)
         {
-            return (char)('\x40');
+            return '\x40';
         }
         else if(input == 3)
         {
-            return (char)('\x50');
+            return '\x50';
         }
         else if(input == 4)
         {
-            return (char)('\x60');
+            return '\x60';
         }
         else if(input == 5)
         {
-            return (char)('\x70');
+            return '\x70';
         }
         else if(input == 6)
         {
-            return (char)('\x80');
+            return '\x80';
         }
         else if(input == 7)
         {
-            return (char)('\x90');
+            return '\x90';
         }
         else if(input == 8)
         {
-            return (char)('\xA0');
+            return '\xA0';
         }
         else if(input == 9)
         {
-            return (char)('\xB0');
+            return '\xB0';
         }
         else
         {
-            return (char)('\xB0');
+            return '\xB0';
         }
     }
     private int stRound(float num)

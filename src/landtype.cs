@@ -44,7 +44,7 @@ public class landtype : MonoBehaviour
 
         // The tile at (-1, 1) is always forced to type 0xF0.
         if(stRound(transform.position.x) == -1 && stRound(transform.position.y) == 1){
-            Data = (char)'\xF0';
+            Data = '\xF0';
         }
         // Diagonal tiles use the "diag" sprite sheet, others the "full" sheet; the type index
         // below selects within that sheet.
@@ -72,7 +72,7 @@ public class landtype : MonoBehaviour
         }
 
         // Pipes (0xD0) skip this and are rotated from their neighbours in the 0xD0 branch instead.
-        if(((Data & '\xC') == 0) && ((Data & '\xF0') != (char)'\xD0')){
+        if(((Data & '\xC') == 0) && ((Data & '\xF0') != '\xD0')){
             // The angle is set, not added, so calling setdata again on the same tile gives the angle
             // its rotation bits hold.
             diag.transform.eulerAngles = new Vector3(0, 0, 0);
@@ -210,7 +210,7 @@ public class landtype : MonoBehaviour
     /// </summary>
     public int buildpipe(){
         if(((Data&'\x1') == 0) && ((Data&'\xF0') != '\xD0') && ((Data & '\xE0') != '\xE0')){
-            Data = (char)'\xD0';
+            Data = '\xD0';
             setdata('\xD0');
             return 1;
         }
@@ -218,7 +218,7 @@ public class landtype : MonoBehaviour
     }
     public int buildcomp(){
         if(((Data&'\x1') == 0) && ((Data&'\xF0') != '\xD0') && ((Data & '\xE0') != '\xE0')){
-            Data = (char)'\xE0';
+            Data = '\xE0';
             setdata('\xE0');
             return 1;
         }
@@ -374,16 +374,16 @@ public class landtype : MonoBehaviour
                     Data = (char)((Data & '\xF1') | '\x2');
                 }
                 else if((Data & '\xE') == '\x2'){
-                    Data = (char)((Data & '\xF1') | (char)('\x6'));
+                    Data = (char)((Data & '\xF1') | '\x6');
                 }
                 else if((Data & '\xE') == '\x6'){
-                    Data = (char)((Data & '\xF1') | (char)('\xA'));
+                    Data = (char)((Data & '\xF1') | '\xA');
                 }
                 else if((Data & '\xE') == '\xA'){
-                    Data = (char)((Data & '\xF1') | (char)('\xE'));
+                    Data = (char)((Data & '\xF1') | '\xE');
                 }
                 else if((Data & '\xE') == '\xE'){
-                    Data = (char)((Data & '\xF1') | (char)('\x0'));
+                    Data = (char)((Data & '\xF1') | '\x0');
                 }
                 setdata(Data);
             }

@@ -130,7 +130,6 @@ public class mapdraw : MonoBehaviour
     /// Returns the P line number for chunk (x, y), or "" if no index entry matches.
     /// </summary>
     private string findline(int x, int y){
-        char[] blok = new char[blocksize*blocksize];
         swm = new StreamReader(pathmap);
         string temp = "";
         string ret = "";

@@ -53,7 +53,7 @@ public class mouse : MonoBehaviour
         indrill = false;
         money = 0;
         cd = 0;
-        actionblock = transform.Find("action").transform;
+        actionblock = transform.Find("action");
         actionblock.gameObject.SetActive(true);
         weapon = weapons.dig;
         playerx = stRound(transform.position.x);
