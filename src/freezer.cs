@@ -2,11 +2,11 @@ using UnityEngine;
 public class freezer : MonoBehaviour
 {
     public Transform player;
-    private Rigidbody2D th;
+    private Rigidbody2D RB;
     // Start is called before the first frame update
     void Start()
     {
-        th = transform.GetComponent(typeof(Rigidbody2D)) as Rigidbody2D;
+        RB = transform.GetComponent(typeof(Rigidbody2D)) as Rigidbody2D;
     }
 
     // Update is called once per frame
@@ -16,10 +16,10 @@ public class freezer : MonoBehaviour
         // never rotates.
         if((player.position - transform.position).magnitude > 25)
         {
-            th.constraints = RigidbodyConstraints2D.FreezeAll;
+            RB.constraints = RigidbodyConstraints2D.FreezeAll;
         }
         else{
-            th.constraints = RigidbodyConstraints2D.FreezeRotation;
+            RB.constraints = RigidbodyConstraints2D.FreezeRotation;
         }
     }
 }

@@ -13,8 +13,8 @@ public class mapdraw : MonoBehaviour
     private int bldist = 2;
     private int[,] positions;
     public plmove player;
-    private StreamReader swm;
-    private StreamReader swb;
+    private StreamReader srm;
+    private StreamReader srb;
     private string pathmap;
     private string pathblocks;
     public GameObject ground;
@@ -53,38 +53,38 @@ public class mapdraw : MonoBehaviour
         if(String.IsNullOrEmpty(todr)){
             todr = gen.generate(x, y);
         }
-        swb = new StreamReader(pathblocks);
+        srb = new StreamReader(pathblocks);
         char[] blok = new char[blocksize*blocksize];
-        int err = 0;
+        int index = 0;
         // Reads chunks 0..n from the start of the file and keeps only the last one.
-        for(err = 0; err <= int.Parse(todr); err++){
+        for(index = 0; index <= int.Parse(todr); index++){
             int cont = 0;
             while(cont < (blocksize*blocksize)){
-                cont += swb.Read(blok, cont, (blocksize*blocksize)-cont);
+                cont += srb.Read(blok, cont, (blocksize*blocksize)-cont);
                 // A short read is treated as a line break: CR LF is written into the buffer and
                 // two characters are skipped.
                 if(cont != (blocksize*blocksize)){
                     blok[cont] = '\x0D';
                     blok[cont + 1] = '\x0A';
-                    swb.Read();
-                    swb.Read();
+                    srb.Read();
+                    srb.Read();
                     cont += 2;
                 }
             }
             // Skips the line ending written after each chunk line, LF or CR LF.
-            swb.ReadLine();
+            srb.ReadLine();
         }
-		err = 0;
+		index = 0;
         for (int i = 0; i < blocksize; i++)
 		{
 			for (int j = 0; j < blocksize; j++)
 			{
 				// Row i = 0 is the top row, placed at y = (y+1)*16.
-				drawable[block, j, i] = placetile(x * blocksize + j,  (y+1)*blocksize - i, blok[err]);
-				err++;
+				drawable[block, j, i] = placetile(x * blocksize + j,  (y+1)*blocksize - i, blok[index]);
+				index++;
 			}
 		}
-        swb.Close();
+        srb.Close();
     }
     /// <summary>
     /// Stores the chunk's tiles and destroys its objects; returns the freed slot, or -1 if no slot
@@ -130,12 +130,12 @@ public class mapdraw : MonoBehaviour
     /// Returns the P line number for chunk (x, y), or "" if no index entry matches.
     /// </summary>
     private string findline(int x, int y){
-        swm = new StreamReader(pathmap);
+        srm = new StreamReader(pathmap);
         string temp = "";
         string ret = "";
-        while (swm.Peek() >= 0)
+        while (srm.Peek() >= 0)
         {
-            temp = swm.ReadLine();
+            temp = srm.ReadLine();
             string gx = temp.Substring(0, temp.IndexOf("Y"));
             gx = gx.Substring(1);
             string gy = temp.Substring(temp.IndexOf("Y"));
@@ -146,7 +146,7 @@ public class mapdraw : MonoBehaviour
             }
             ret = "";
         }
-        swm.Close();
+        srm.Close();
         return ret;
     }
     /// <summary>
@@ -154,17 +154,17 @@ public class mapdraw : MonoBehaviour
     /// right, past the highest column.
     /// </summary>
     private void removeleft(){
-        int greatx = positions[0,0];
+        int edgex = positions[0,0];
         int[] past = new int[bldist*2];
         int howm = 1;
         past[0] = 0;
         for(int i = 1; i < bldist*bldist*4; i++){
-            if(greatx == positions[i,0]){
+            if(edgex == positions[i,0]){
                 past[howm] = i;
                 howm++;
             }
-            if(greatx > positions[i,0]){
-                greatx = positions[i,0];
+            if(edgex > positions[i,0]){
+                edgex = positions[i,0];
                 past[0] = i;
                 howm = 1;
             }
@@ -177,17 +177,17 @@ public class mapdraw : MonoBehaviour
         }
     }
     private void removeright(){
-        int greatx = positions[0,0];
+        int edgex = positions[0,0];
         int[] past = new int[bldist*2];
         int howm = 1;
         past[0] = 0;
         for(int i = 1; i < bldist*bldist*4; i++){
-            if(greatx == positions[i,0]){
+            if(edgex == positions[i,0]){
                 past[howm] = i;
                 howm++;
             }
-            if(greatx < positions[i,0]){
-                greatx = positions[i,0];
+            if(edgex < positions[i,0]){
+                edgex = positions[i,0];
                 past[0] = i;
                 howm = 1;
             }
@@ -199,17 +199,17 @@ public class mapdraw : MonoBehaviour
         }
     }
     private void removeup(){
-        int greaty = positions[0,1];
+        int edgey = positions[0,1];
         int[] past = new int[bldist*2];
         int howm = 1;
         past[0] = 0;
         for(int i = 1; i < bldist*bldist*4; i++){
-            if(greaty == positions[i,1]){
+            if(edgey == positions[i,1]){
                 past[howm] = i;
                 howm++;
             }
-            if(greaty > positions[i,1]){
-                greaty = positions[i,1];
+            if(edgey > positions[i,1]){
+                edgey = positions[i,1];
                 past[0] = i;
                 howm = 1;
             }
@@ -221,17 +221,17 @@ public class mapdraw : MonoBehaviour
         }
     }
     private void removedown(){
-        int greaty = positions[0,1];
+        int edgey = positions[0,1];
         int[] past = new int[bldist*2];
         int howm = 1;
         past[0] = 0;
         for(int i = 1; i < bldist*bldist*4; i++){
-            if(greaty == positions[i,1]){
+            if(edgey == positions[i,1]){
                 past[howm] = i;
                 howm++;
             }
-            if(greaty < positions[i,1]){
-                greaty = positions[i,1];
+            if(edgey < positions[i,1]){
+                edgey = positions[i,1];
                 past[0] = i;
                 howm = 1;
             }
